@@ -1,0 +1,10 @@
+using System.Security;
+using System.Security.Principal;
+using System.Web;
+using Minerex.Financial.Framework.Security.CoreInterfaces;
+
+namespace Minerex.Financial.Framework.Security {
+    public interface ITFIdentity : ITFIdentityCore, IIdentity {
+        string Token { get; set; }
+    }
+}
