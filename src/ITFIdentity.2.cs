@@ -8,7 +8,7 @@ namespace Minerex.Financial.Framework.Security
     /// Interface definition for authentic TF Identity instance
     /// Implementation will be provided by authentication provider of identity service.
     /// </summary>
-    public interface ITFIdentity : ITFIdentityCore, IIdentity
+    public partial interface ITFIdentity : ITFIdentityCore, IIdentity
     {
         #region Properties
 

@@ -4,7 +4,6 @@ using System.Web;
 using Minerex.Financial.Framework.Security.CoreInterfaces;
 
 namespace Minerex.Financial.Framework.Security {
-    public interface ITFIdentity : ITFIdentityCore, IIdentity {
-        string Token { get; set; }
+    public partial interface ITFIdentity : ITFIdentityCore, IIdentity {
     }
 }

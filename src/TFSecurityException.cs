@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.Globalization;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
@@ -53,9 +55,10 @@ namespace Minerex.Financial.Framework.Security
 		}
 
         /// <summary>
-        /// Empty body; constructing the exception has no logging side effect.
+        /// Writes the exception's type and message to the trace as an error.
         /// </summary>
         private void Log() {
+            Trace.TraceError(String.Format(CultureInfo.InvariantCulture, "{0}: {1}", GetType().FullName, Message));
         }
 	}
 

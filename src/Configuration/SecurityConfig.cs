@@ -223,9 +223,9 @@ namespace Minerex.Financial.Framework.Security.Configuration
 
                 // walk through all sections
                 foreach (ConfigurationSection section in curConfig.Sections) {
-                    // do we have a type
+                    // do we have a type (a section with no type name is passed over)
                     string typeName = section.SectionInformation.Type;
-                    Type type       = Type.GetType(typeName, false);
+                    Type type       = typeName != null ? Type.GetType(typeName, false) : null;
 
                     // does it implemeent the Security Framework?
                     if (type != null) {

@@ -70,22 +70,23 @@ namespace Minerex.Financial.Framework.Security.Mock
                 // document; the last one assigned wins.
                 if (_mockData == null)
                 {
-                    _mockData = new XmlDocument();
+                    XmlDocument mockData = new XmlDocument();
                     // With no resolver, external entities and DTD references in the file are not
                     // fetched.
-                    _mockData.XmlResolver = null;
+                    mockData.XmlResolver = null;
                     // The manager must share the document's name table, and it is created before
                     // Load, so NamespaceManager is null until MockData has been read at least
                     // once.
-                    _namespaceManager = new XmlNamespaceManager(_mockData.NameTable);
+                    _namespaceManager = new XmlNamespaceManager(mockData.NameTable);
                     _namespaceManager.AddNamespace("mu", XmlNamespace);
 
-                    _mockData.Load(_xmlFile);
-                    // The schema is added after Load and checked by Validate, so a file that
-                    // breaks the embedded schema throws here and leaves _mockData set but
-                    // unvalidated for later calls.
-                    _mockData.Schemas.Add(XmlNamespace, XmlReader.Create(new StringReader(Resources.MockUsers_xsd)));
-                    _mockData.Validate(null);
+                    mockData.Load(_xmlFile);
+                    // The schema is added after Load and checked by Validate; a file that breaks
+                    // the embedded schema throws here on every call, since only a document that
+                    // has validated is kept.
+                    mockData.Schemas.Add(XmlNamespace, XmlReader.Create(new StringReader(Resources.MockUsers_xsd)));
+                    mockData.Validate(null);
+                    _mockData = mockData;
                 }
 
                 return _mockData;
@@ -131,9 +132,8 @@ namespace Minerex.Financial.Framework.Security.Mock
         /// <returns>true or false.</returns>
         public bool Validate(string token)
         {
-            // CreateIdentity throws SecurityException for an unknown token, so this returns true
-            // or throws and never returns false.
-            return (CreateIdentity(token) != null);
+            // A token that no user has answers false.
+            return (GetUserElement(token) != null);
         }
 
         /// <summary>
@@ -201,10 +201,8 @@ namespace Minerex.Financial.Framework.Security.Mock
         /// </summary>
         private ITFIdentity CreateIdentity(XmlNode userElement)
         {
-            // The name is read from "username", while lookup matches on "userName"; XML attribute
-            // names are case-sensitive, so the two must both be present in the file to fill the
-            // name.
-            TFIdentity identity = new TFIdentity(GetAttribute(userElement, "username"), GetAttribute(userElement, "displayName"), GetAttribute(userElement, "subId"), GetAttribute(userElement, "firmId"), GetAttribute(userElement, "sessionToken"), this.ProviderName);
+            // The name is read from "userName", the attribute that the lookup matches on.
+            TFIdentity identity = new TFIdentity(GetAttribute(userElement, "userName"), GetAttribute(userElement, "displayName"), GetAttribute(userElement, "subId"), GetAttribute(userElement, "firmId"), GetAttribute(userElement, "sessionToken"), this.ProviderName);
 
             identity.SeedUserSubId = GetAttribute(userElement, "seedSubId");
 
