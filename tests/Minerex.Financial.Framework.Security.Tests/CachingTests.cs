@@ -85,11 +85,11 @@ namespace Minerex.Financial.Framework.Security.Tests
             HttpSessionStateContainer session = Web.NewSession();
             Web.UseSession(session);
             SessionStateCachingProvider cache = new SessionStateCachingProvider();
-            cache.SetItem("short", "value", DateTime.Now.AddMilliseconds(100));
+            cache.SetItem("short", "value", DateTime.Now.AddSeconds(1));
             cache.SetItem("long", "value");
             Assert.Equal("value", cache.GetItem("short"));
 
-            Thread.Sleep(200);
+            Thread.Sleep(1100);
             cache.SetItem("long", null);
 
             Assert.Null(cache.GetItem("short"));
