@@ -25,21 +25,20 @@ namespace Minerex.Financial.Framework.Security.Tests
             SecurityConfig config = Web.Configure(Web.Location(type));
             config.AuthenticationProvider = TFSecurityProvider.DefaultAuthenticationProvider;
             config.AuthorizationProvider = TFSecurityProvider.DefaultAuthorizationProvider;
-            if (type == LocationType.PostData)
-            {
-                Web.Post("TF_TK=ALICE-TOKEN");
-            }
-            else
-            {
-                Web.Request(type == LocationType.QueryString ? "TF_TK=ALICE-TOKEN" : string.Empty, new HttpCookie(type == LocationType.Cookie ? "TF_TK" : "other", "ALICE-TOKEN"));
-            }
+            // A cookie is made before its request is current: System.Web reads its settings then.
+            HttpCookie[] cookies = type == LocationType.Cookie ? new[] { new HttpCookie("TF_TK", "ALICE-TOKEN") } : new HttpCookie[0];
+            HttpContext context = type == LocationType.PostData ? Web.Post("TF_TK=ALICE-TOKEN")
+                : Web.Request(type == LocationType.QueryString ? "TF_TK=ALICE-TOKEN" : string.Empty, cookies);
             TFSecurityProvider provider = new TFSecurityProvider();
-            provider.SoapHeaders["TF_TK"] = type == LocationType.SoapHeader ? "ALICE-TOKEN" : null;
+            if (type == LocationType.SoapHeader)
+            {
+                provider.SoapHeaders["TF_TK"] = "ALICE-TOKEN";
+            }
 
             provider.AuthenticateRequest();
 
             ITFPrincipal principal = Assert.IsAssignableFrom<ITFPrincipal>(Thread.CurrentPrincipal);
-            Assert.Same(principal, HttpContext.Current.User);
+            Assert.Same(principal, context.User);
             Assert.Equal("alice", principal.Identity.Name);
             Assert.Equal("Alice Archer", principal.Identity.DisplayName);
             Assert.True(principal.IsInRole("Trader"));
