@@ -31,6 +31,8 @@ namespace Minerex.Financial.Framework.Security
                 _token, _name, _displayName, _subId, _seedUserSubId, _firmId);
             if(_ssoCredentials.Count > 0) {
                 foreach(NetworkCredential credential in _ssoCredentials.Values) {
+                    if(credential == null)
+                        continue;
                     sb.AppendFormat(CultureInfo.InvariantCulture, "SSO Record: {{System = {0}, Username = {1}}}\n", credential.Domain, credential.UserName);
                 }
             }

@@ -33,7 +33,8 @@ namespace Minerex.Financial.Framework.Security.Mock
 
         public TimeSpan GetTtl(ITFIdentity identity)
         {
-            return TimeSpan.MaxValue; ;
+            // Not TimeSpan.MaxValue: the caller adds the lifetime to DateTime.Now, which must stay representable
+            return TimeSpan.FromDays(365);
         }
 
         public void Logout(ITFIdentity identity)

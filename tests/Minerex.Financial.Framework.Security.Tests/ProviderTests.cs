@@ -25,6 +25,8 @@ namespace Minerex.Financial.Framework.Security.Tests
             Assert.Equal("ALICE-TOKEN", identity.Token);
             Assert.Equal("alice.fc", identity.GetSsoCredentials("FCWeb").UserName);
             Assert.Equal("fc-secret", identity.GetSsoCredentials("FCWeb").Password);
+            Assert.Null(identity.GetSsoCredentials("Nope"));
+            Assert.Contains("SSO Record: {System = FCWeb, Username = alice.fc}", identity.ToString());
             Assert.Equal("dark", identity.PreferenceProvider.GetPreference("Theme"));
             Assert.Equal("bob", provider.CreateIdentity("BOB-TOKEN").Name);
             Assert.True(provider.Validate("BOB-TOKEN"));

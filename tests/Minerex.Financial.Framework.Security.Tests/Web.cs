@@ -52,7 +52,6 @@ namespace Minerex.Financial.Framework.Security.Tests
             SecurityConfig config = new SecurityConfig(null, null, locations);
             config.SessionCacheInfo = new CacheInfo();
             config.SessionCacheInfo.Enabled = false;
-            config.SessionCacheInfo.Timeout = 600;
             SecurityConfigManager.Configuration = config;
             return config;
         }
