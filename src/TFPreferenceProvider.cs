@@ -32,9 +32,9 @@ namespace Minerex.Financial.Framework.Security
         {
             get 
             { 
-                // Returns null if the thread principal's identity is not a TFIdentity, or if its
+                // Returns null if the thread principal's identity is not an ITFIdentity, or if its
                 // provider is not a TFPreferenceProvider.
-                ITFIdentity tfIdentity = Thread.CurrentPrincipal.Identity as TFIdentity;
+                ITFIdentity tfIdentity = Thread.CurrentPrincipal.Identity as ITFIdentity;
                 
                 if (tfIdentity != null)
                     return tfIdentity.PreferenceProvider as TFPreferenceProvider;
@@ -104,8 +104,8 @@ namespace Minerex.Financial.Framework.Security
             {
                 foreach (KeyValuePair<string, object> element in this._preferences)
                 {
-                    // A null value throws here, because ToString is called on it.
-                    sb.AppendFormat("Preference: {{Name = {0}, Value = {1}}}\n", element.Key, element.Value.ToString());
+                    // A null value is written as an empty string.
+                    sb.AppendFormat("Preference: {{Name = {0}, Value = {1}}}\n", element.Key, element.Value);
                 }
             }
 
@@ -133,7 +133,7 @@ namespace Minerex.Financial.Framework.Security
             // Pending changes take precedence. Since SetPreference writes both dictionaries, the
             // two normally agree.
             IDictionary<string, object> preferences = (PreferencesToAdd.ContainsKey(preferenceKey)) ? PreferencesToAdd : Preferences;
-            return (preferences.ContainsKey(preferenceKey)) ? preferences[preferenceKey].ToString() : null;
+            return (preferences.ContainsKey(preferenceKey) && preferences[preferenceKey] != null) ? preferences[preferenceKey].ToString() : null;
         }
 
         /// <summary>

@@ -112,7 +112,7 @@ namespace Minerex.Financial.Framework.Security
                     {
                         SetTokenInfo(location, value);
                     }
-                    else if (_tokenLocation.Exclusive)
+                    else if (_tokenLocation.Exclusive || location.Exclusive)
                     {
                         throw new SecurityException(string.Format(CultureInfo.InvariantCulture, "Token location {0} is marked as exclusive, but was found in the same request as {1}", _tokenLocation.Name, location.Name));
                     }
@@ -159,7 +159,9 @@ namespace Minerex.Financial.Framework.Security
 
         protected virtual void AssertProvider(string providerName, TokenLocation location)
         {
-            if (HttpContext.Current.Request.UserHostAddress == "127.0.0.1")
+            // Only a request made on this host is spared; behind a proxy on this host every request
+            // comes from 127.0.0.1, so one that a proxy forwarded is checked like any other.
+            if (HttpContext.Current.Request.UserHostAddress == "127.0.0.1" && HttpContext.Current.Request.Headers["X-Forwarded-For"] == null && HttpContext.Current.Request.Headers["Forwarded"] == null)
             {
                 return;
             }

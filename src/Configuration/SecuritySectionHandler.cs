@@ -43,7 +43,10 @@ namespace Minerex.Financial.Framework.Security.Configuration
                 // document.
                 settings.ConformanceLevel  = ConformanceLevel.Auto;
                 settings.ValidationType    = ValidationType.Schema;
-                settings.Schemas.Add(null, this.GetXsdFromResource());
+                using (XmlReader schema = this.GetXsdFromResource())
+                {
+                    settings.Schemas.Add(null, schema);
+                }
                 XmlReader xmlReader = XmlReader.Create(new StringReader(nav.OuterXml), settings);
                 // Reading to the end is what runs the schema validation; errors surface as
                 // exceptions while reading.

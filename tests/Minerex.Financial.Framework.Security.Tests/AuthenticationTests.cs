@@ -90,6 +90,11 @@ namespace Minerex.Financial.Framework.Security.Tests
             Web.Request("TF_TK=ALICE-TOKEN");
 
             Assert.Contains("mock provider", Assert.Throws<ConfigurationErrorsException>(() => Web.Authenticate()).Message);
+            // A request from this host may use it; one that a proxy on this host forwarded may not.
+            Web.Local("TF_TK=ALICE-TOKEN", null);
+            Assert.Equal("alice", Web.Authenticate().Identity.Name);
+            Web.Local("TF_TK=ALICE-TOKEN", "127.0.0.1");
+            Assert.Contains("mock provider", Assert.Throws<ConfigurationErrorsException>(() => Web.Authenticate()).Message);
         }
 
         [Fact]

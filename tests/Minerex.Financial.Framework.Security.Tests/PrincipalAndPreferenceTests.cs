@@ -54,10 +54,14 @@ namespace Minerex.Financial.Framework.Security.Tests
             Assert.Equal(2, preferences.SavedPreferences.Count);
         }
 
-        [Fact]
-        public void CurrentPreferencesAreTheAuthenticatedUsers()
+        [Theory]
+        [InlineData(Web.XmlAuthentication)]
+        [InlineData("Minerex.Financial.Framework.Security.Tests.ProviderTests+TracingProvider, Minerex.Financial.Framework.Security.Tests")]
+        public void CurrentPreferencesAreTheAuthenticatedUsers(string authenticationProvider)
         {
-            Web.Configure(Web.Location(LocationType.QueryString));
+            TokenLocation location = Web.Location(LocationType.QueryString);
+            location.AuthenticationProvider = authenticationProvider;
+            Web.Configure(location);
             Web.Request("TF_TK=BOB-TOKEN");
 
             Web.Authenticate();

@@ -58,7 +58,7 @@ namespace Minerex.Financial.Framework.Security.Tests
         [Fact]
         public void DecoratorWrapsTheBaseProvidersIdentity()
         {
-            ITFIdentity identity = new TracingProvider().CreateIdentity("TOKEN-bob-TOKEN");
+            ITFIdentity identity = new TracingProvider().CreateIdentity("BOB-TOKEN");
 
             TracingIdentity decorator = Assert.IsType<TracingIdentity>(identity);
             Assert.IsType<TFIdentity>(decorator.Source);
@@ -66,11 +66,11 @@ namespace Minerex.Financial.Framework.Security.Tests
             Assert.Equal("bob", decorator.Name);
         }
 
-        private class TracingIdentity : TFIdentityDecorator
+        internal class TracingIdentity : TFIdentityDecorator
         {
         }
 
-        private class TracingProvider : AuthenticationProviderDecorator<MockAuthenticationProvider>
+        internal class TracingProvider : AuthenticationProviderDecorator<XmlAuthenticationProvider>
         {
             public override string ProviderName
             {

@@ -66,6 +66,14 @@ namespace Minerex.Financial.Framework.Security.Tests
             return Use(new HttpContext(new PostRequest(form)));
         }
 
+        /// <summary>
+        /// A request from 127.0.0.1, forwarded by a proxy on this host when forwardedFor is set.
+        /// </summary>
+        internal static HttpContext Local(string query, string forwardedFor)
+        {
+            return Use(new HttpContext(new LocalRequest(query, forwardedFor)));
+        }
+
         internal static HttpContext Use(HttpContext context, params HttpCookie[] cookies)
         {
             foreach (HttpCookie cookie in cookies)
@@ -90,6 +98,25 @@ namespace Minerex.Financial.Framework.Security.Tests
         {
             new TFSecurityProvider().AuthenticateRequest();
             return (ITFPrincipal) Thread.CurrentPrincipal;
+        }
+
+        /// <summary>
+        /// The remote address of a SimpleWorkerRequest is 127.0.0.1.
+        /// </summary>
+        private class LocalRequest : SimpleWorkerRequest
+        {
+            private readonly string _forwardedFor;
+
+            public LocalRequest(string query, string forwardedFor)
+                : base("/", Environment.CurrentDirectory, "Default.ashx", query, new StringWriter())
+            {
+                _forwardedFor = forwardedFor;
+            }
+
+            public override string[][] GetUnknownRequestHeaders()
+            {
+                return _forwardedFor == null ? null : new[] { new[] { "X-Forwarded-For", _forwardedFor } };
+            }
         }
 
         /// <summary>
