@@ -55,12 +55,12 @@ namespace Minerex.Financial.Framework.Security.Tests
         }
 
         [Theory]
-        [InlineData(Web.XmlAuthentication)]
-        [InlineData("Minerex.Financial.Framework.Security.Tests.ProviderTests+TracingProvider, Minerex.Financial.Framework.Security.Tests")]
-        public void CurrentPreferencesAreTheAuthenticatedUsers(string authenticationProvider)
+        [InlineData(typeof(XmlAuthenticationProvider))]
+        [InlineData(typeof(ProviderTests.TracingProvider))]
+        public void CurrentPreferencesAreTheAuthenticatedUsers(System.Type authenticationProvider)
         {
             TokenLocation location = Web.Location(LocationType.QueryString);
-            location.AuthenticationProvider = authenticationProvider;
+            location.AuthenticationProvider = authenticationProvider.AssemblyQualifiedName;
             Web.Configure(location);
             Web.Request("TF_TK=BOB-TOKEN");
 
