@@ -99,7 +99,7 @@ namespace Minerex.Financial.Framework.Security
         /// </summary>
         public override string ToString()
         {
-            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            StringBuilder sb = new StringBuilder();
             if (_preferences != null)
             {
                 foreach (KeyValuePair<string, object> element in this._preferences)

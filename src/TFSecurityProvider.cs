@@ -203,8 +203,7 @@ namespace Minerex.Financial.Framework.Security
         /// </summary>
         public void AuthenticateRequest()
         {
-            string token = this.Token;
-            AuthenticateRequest(token);
+            AuthenticateRequest(Token);
         }
 
         private static string FirstString(params string[] strings)
@@ -356,7 +355,7 @@ namespace Minerex.Financial.Framework.Security
             string subId = ret.Identity.SubId;
             if (subId != null && subId.Length > 0 && subId != "0" && subId != "-1")
             {
-                const string key = "last_token_for_" + "{0}";
+                const string key = "last_token_for_{0}";
                 string oldsession = GetCache(String.Format(CultureInfo.InvariantCulture, key, subId)) as string;
                 if(!string.IsNullOrEmpty(oldsession))
                     SessionCacheInfo.Provider.RemoveItem(PrincipalCacheKeyPrefix + oldsession);

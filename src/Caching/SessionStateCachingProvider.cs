@@ -69,8 +69,7 @@ namespace Minerex.Financial.Framework.Security.Caching
         /// <param name="key"> cache key </param>
         /// <returns>Object assigned to the key</returns>
         public object GetItem(string key) {
-            object theVal = Session[key];
-            CachedValue cVal = theVal as CachedValue;
+            CachedValue cVal = Session[key] as CachedValue;
             if (cVal != null) {
                 // Expired entries are removed lazily, only when they are read.
                 if (cVal.Expiration.CompareTo(DateTime.Now) < 0) {

@@ -72,8 +72,7 @@ namespace Minerex.Financial.Framework.Security.Configuration
                 // The section's root element name must match SecurityConfig's XmlRoot for
                 // deserialization to succeed.
                 XmlSerializer deserializer = new XmlSerializer(typeof(SecurityConfig));
-                ISecurityConfig siteInfo = (ISecurityConfig) deserializer.Deserialize(new StringReader(xml.OuterXml));
-                return siteInfo;
+                return (ISecurityConfig) deserializer.Deserialize(new StringReader(xml.OuterXml));
             } 
             catch (InvalidOperationException e)
             {

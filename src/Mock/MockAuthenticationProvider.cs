@@ -18,12 +18,10 @@ namespace Minerex.Financial.Framework.Security.Mock
             // instead of an exception.
             if (token != null && token.Length > 0 && Validate(token))
             {
-                ITFIdentity identity = new TFIdentity(TokenToUser(token), TokenToUser(token), TokenToUser(token), TokenToUser(token), token, ProviderName);
-                return identity;
+                return new TFIdentity(TokenToUser(token), TokenToUser(token), TokenToUser(token), TokenToUser(token), token, ProviderName);
             }
 
-            ITFIdentity anonymous = new TFIdentity(null, null, null, null, token, ProviderName);
-            return anonymous;
+            return new TFIdentity(null, null, null, null, token, ProviderName);
         }
 
         public virtual ITFIdentity Login(string userName, string password)
@@ -51,7 +49,7 @@ namespace Minerex.Financial.Framework.Security.Mock
 
         private static string UserToToken(string userName)
         {
-            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "TOKEN-{0}-TOKEN", new string[] { userName });
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "TOKEN-{0}-TOKEN", userName);
         }
 
         private static string TokenToUser(string token)
