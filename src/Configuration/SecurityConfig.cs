@@ -16,7 +16,7 @@ namespace Minerex.Financial.Framework.Security.Configuration
         private UrlRedirect _trackingCodeRedirect;
         private string _verifyThomletIdForUrls;
         private string _ignoreUrls;
-        private bool _throwOnBadAuthentication = true;
+        private bool _throwOnFailedAuthentication = true;
 
         private SsoConfig _ssoConfig = new SsoConfig();
         private CacheInfo _sessionCacheInfo = new CacheInfo();
@@ -148,8 +148,8 @@ namespace Minerex.Financial.Framework.Security.Configuration
         /// 	<c>true</c> if [throw on failed authentication]; otherwise, <c>false</c>.
         /// </value>
         public bool ThrowOnFailedAuthentication {
-            get { return this._throwOnBadAuthentication; }
-            set { this._throwOnBadAuthentication = value; }
+            get { return this._throwOnFailedAuthentication; }
+            set { this._throwOnFailedAuthentication = value; }
         }
 
 

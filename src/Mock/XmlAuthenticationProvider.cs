@@ -44,7 +44,7 @@ namespace Minerex.Financial.Framework.Security.Mock
         #region Properties
 
         /// <summary>
-        /// Descriptive name of Security Provider 1.
+        /// Descriptive name of this provider.
         /// </summary>
         public string ProviderName
         {
