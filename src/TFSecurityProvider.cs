@@ -161,7 +161,8 @@ namespace Minerex.Financial.Framework.Security
         {
             // Only a request made on this host is spared; behind a proxy on this host every request
             // comes from 127.0.0.1, so one that a proxy forwarded is checked like any other.
-            if (HttpContext.Current.Request.UserHostAddress == "127.0.0.1" && HttpContext.Current.Request.Headers["X-Forwarded-For"] == null && HttpContext.Current.Request.Headers["Forwarded"] == null)
+            HttpRequest request = HttpContext.Current.Request;
+            if (request.UserHostAddress == "127.0.0.1" && request.Headers["X-Forwarded-For"] == null && request.Headers["Forwarded"] == null)
             {
                 return;
             }
